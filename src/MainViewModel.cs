@@ -399,21 +399,16 @@ namespace EspressivoMaster.Model
         }
 
         /// <summary>
-        /// Add is enabled only when the selected entry index is greater than 4.
+        /// Add is always enabled, also with an empty list; Save in the name dialog needs a name.
         /// </summary>
         public bool CanExeCmdIpAdd(object parameter)
         {
-            if (IpDataList.IpListSelected <= 4)
-            {
-                return false;
-            }
-
             return true;
         }
 
         public bool CanExeCmdIpRemove(object parameter)
         {
-            if (IpDataList.IpListSelected > 0)
+            if (IpDataList.IpListSelected >= 0)
             {
                 return true;
             }
@@ -1634,7 +1629,8 @@ namespace EspressivoMaster.Model
         /// <summary>
         /// The command is echoed to TelnetPrompt even when it is not sent. Encoding.ASCII turns any
         /// non-ASCII character into '?'. Each command ends with "\0\n", and the 5 ms pause spaces
-        /// out consecutive commands.
+        /// out consecutive commands. IsBusy is raised before the write, so a wait ends on the
+        /// "done" of this command.
         /// </summary>
         private void TelnetSend(string data)
         {
@@ -1642,6 +1638,7 @@ namespace EspressivoMaster.Model
 
             if (_tcpClient.Connected)
             {
+                IsBusy = true;
                 data += "\0\n";
                 byte[] buffer = Encoding.ASCII.GetBytes(data);
                 _netStream.Write(buffer, 0, buffer.Length);
@@ -2144,6 +2141,13 @@ namespace EspressivoMaster.Model
             ManualList.Add("Pedal 1");
             ManualList.Add("Pedal 2");
             ManualList.Add("Piano");
+
+            // Same order as EFUNCTION, as FunctionListSelected is cast to it.
+            FunctionList = new ObservableCollection<string>();
+            FunctionList.Add("Setup");
+            FunctionList.Add("Settings");
+            FunctionList.Add("System");
+            FunctionList.Add("Coupler");
 
             ManualListSelected = 0;
             ManualListSelected = 0;
