@@ -41,10 +41,13 @@ namespace EspressivoMaster.Model
         public IpData(string file = null)
         {
             _file = file ?? Path.Combine(Folder, "IpData.json");
-            IpList = new ObservableCollection<IpDataset>();
             if (File.Exists(_file))
             {
                 IpList = JsonSerializer.Deserialize<ObservableCollection<IpDataset>>(File.ReadAllText(_file));
+            }
+            else
+            {
+                IpList = new ObservableCollection<IpDataset>();
             }
         }
 
