@@ -107,6 +107,8 @@ namespace EspressivoMaster.Model
         private Task _taskRx;
         bool _isCalibFinished;
         bool bOneTimeSend = true;
+        string _bannerStart = "";
+        private readonly object _telnetLock = new object();
 
         /// <summary>
         /// Only interfaces that are up are listed. ExeCmdConnect creates a new NetAdapterBox before
@@ -186,6 +188,8 @@ namespace EspressivoMaster.Model
                     }
                     catch (Exception)
                     {
+                        // A failed read received nothing, so the last chunk is not parsed again.
+                        recv = 0;
                     }
 
                     Thread.Sleep(1);
@@ -214,6 +218,7 @@ namespace EspressivoMaster.Model
             if (conTask(addr, port))
             {
                 CTS = new CancellationTokenSource();
+                _netStream = _tcpClient.GetStream();
                 _taskRx = Task.Run(() => RxData(CTS.Token), CTS.Token);
                 IsConnected = true;
                 IsConnecting = false;
@@ -336,7 +341,7 @@ namespace EspressivoMaster.Model
 
         public bool CanExeSendByCR(object parameter)
         {
-            return IsConnected;
+            return IsConnected && IsTripFine == false;
         }
 
         /// <summary>
@@ -451,16 +456,25 @@ namespace EspressivoMaster.Model
 
         /// <summary>
         /// Parses one received chunk. A reply split across two reads reaches this method in two
-        /// calls, so each Contains test only sees text inside a single chunk. The checks are not
-        /// exclusive: "reset master done" also contains "done", so it sets both IsResetReady and
-        /// clears IsBusy.
+        /// calls, so each Contains test only sees text inside a single chunk. Only a banner whose
+        /// closing '>' has not arrived yet is held back and joined to the next chunk. The checks
+        /// are not exclusive: "reset master done" also contains "done", so it sets both
+        /// IsResetReady and clears IsBusy.
         /// </summary>
         private void TcpDataParser(string data)
         {
             bool IsConnectMessage = false;
 
+            data = _bannerStart + data;
+            _bannerStart = "";
+
             if (data.Contains("Espressivo_"))
             {
+                if (data.IndexOf('>', data.IndexOf('_')) == -1)
+                {
+                    _bannerStart = data;
+                    return;
+                }
                 IsConnected = true;
 
                 string TxtFirm;
@@ -1047,7 +1061,7 @@ namespace EspressivoMaster.Model
                     break;
 
                 case EWIZARD.E_CALIB_TRIPPAGE:
-                    SaveConfig();
+                    _ = SaveConfig();
                     CloseWindowByName("Espressivo Wizard");
                     break;
 
@@ -1241,11 +1255,11 @@ namespace EspressivoMaster.Model
         }
 
         /// <summary>
-        /// async void: the caller resumes at the first await and cannot observe the 3 s wait.
-        /// Callers such as ExeCmdSetupManualNew therefore continue while the SD confirmation may
-        /// still be pending.
+        /// The returned task ends with the SD confirmation or after the 3 s wait.
+        /// ExeCmdSetupManualNew awaits it before the reset; the other callers resume at the first
+        /// await.
         /// </summary>
-        private async void SaveConfig()
+        private async Task SaveConfig()
         {
             // The flag is cleared before sending, so a ".TXT written" from an earlier save cannot
             // satisfy this wait.
@@ -1277,7 +1291,7 @@ namespace EspressivoMaster.Model
 
         public void ExeCmdConfigSave(object parameter)
         {
-            SaveConfig();
+            _ = SaveConfig();
         }
 
         /// <summary>
@@ -1305,7 +1319,7 @@ namespace EspressivoMaster.Model
             TelnetPrompt = "";
         }
 
-        public void ExeCmdSetupManualNew(object parameter)
+        public async void ExeCmdSetupManualNew(object parameter)
         {
             IsWizardVisible = EWIZARD.E_NEW_MAN_SELECTPAGE;
             IsTelnetOutputVisible = false;
@@ -1338,7 +1352,7 @@ namespace EspressivoMaster.Model
             // only if that reconnect succeeded within the one-second pause.
             if (OpenCalibrationWizard == true)
             {
-                SaveConfig();
+                await SaveConfig();
                 ExeCmdReset(null);
                 System.Threading.Thread.Sleep(1000);
 
@@ -1619,18 +1633,22 @@ namespace EspressivoMaster.Model
 
         /// <summary>
         /// Every received chunk and every sent command is appended with a newline. The text keeps
-        /// growing until TelnetDelete or a wizard clears it.
+        /// growing until TelnetDelete or a wizard clears it. The receive thread and the UI thread
+        /// both append, so each append holds a lock.
         /// </summary>
         private void TelnetAdd(string text)
         {
-            TelnetPrompt = TelnetPrompt + text + "\n";
+            lock (_telnetLock)
+            {
+                TelnetPrompt = TelnetPrompt + text + "\n";
+            }
         }
 
         /// <summary>
         /// The command is echoed to TelnetPrompt even when it is not sent. Encoding.ASCII turns any
         /// non-ASCII character into '?'. Each command ends with "\0\n", and the 5 ms pause spaces
         /// out consecutive commands. IsBusy is raised before the write, so a wait ends on the
-        /// "done" of this command.
+        /// "done" of this command. A write on a dropped link is lost and clears IsBusy again.
         /// </summary>
         private void TelnetSend(string data)
         {
@@ -1641,7 +1659,14 @@ namespace EspressivoMaster.Model
                 IsBusy = true;
                 data += "\0\n";
                 byte[] buffer = Encoding.ASCII.GetBytes(data);
-                _netStream.Write(buffer, 0, buffer.Length);
+                try
+                {
+                    _netStream.Write(buffer, 0, buffer.Length);
+                }
+                catch (System.IO.IOException)
+                {
+                    IsBusy = false;
+                }
                 System.Threading.Thread.Sleep(5);
             }
         }
@@ -1777,6 +1802,10 @@ namespace EspressivoMaster.Model
             var ct = tokenSource.Token;
 
             bool check = (bool)Vm.GetType().GetProperty(WaitForVal).GetValue(Vm);
+            if (IsInverted == false)
+            {
+                check = !check;
+            }
 
             var task = Task.Run(() =>
             {
