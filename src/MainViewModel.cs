@@ -128,7 +128,7 @@ namespace EspressivoMaster.Model
             }
         }
 
-        private bool conTask(string addr, int iPort)
+        private bool ConnectWithTimeout(string addr, int iPort)
         {
             int timeout = 700;
             // Any previous client is closed first so that a second connect attempt does not leave
@@ -215,7 +215,7 @@ namespace EspressivoMaster.Model
 
         private void Connect(string addr, int port)
         {
-            if (conTask(addr, port))
+            if (ConnectWithTimeout(addr, port))
             {
                 CTS = new CancellationTokenSource();
                 _netStream = _tcpClient.GetStream();
@@ -233,8 +233,8 @@ namespace EspressivoMaster.Model
 
         private void InitCmd()
         {
-            CmdConnect = new Commands(ExeCmdConnect, CanExeConnected);
-            CmdDisconnect = new Commands(ExeCmdDisconnect, CanExeDisconnected);
+            CmdConnect = new Commands(ExeCmdConnect, CanExeConnect);
+            CmdDisconnect = new Commands(ExeCmdDisconnect, CanExeDisconnect);
             CmdReset = new Commands(ExeCmdReset, CanExeReset);
             CmdSetupManualNew = new Commands(ExeCmdSetupManualNew, CanExeSetupManualNew);
             CmdSetupManualDelete = new Commands(ExeCmdSetupManualDelete, CanExeSetupManualDelete);
@@ -251,7 +251,7 @@ namespace EspressivoMaster.Model
             CmdSettingsSpreadData = new Commands(ExeCmdSettingsSpreadData, CanExeCmdSettingsSpreadData);
             CmdSystemWriteFlashConfig = new Commands(ExeCmdSystemWriteFlashConfig, CanExeCmdSystemWriteFlashConfig);
             CmdSystemWriteFlashDelete = new Commands(ExeCmdSystemWriteFlashDelete, CanExeCmdSystemWriteFlashDelete);
-            CmdSystemClearFlashConfigAll = new Commands(ExeCmdSystemClearFlashConfigAll, CanExeCmdSystemWriteFlashConfigAll);
+            CmdSystemClearFlashConfigAll = new Commands(ExeCmdSystemClearFlashConfigAll, CanExeCmdSystemClearFlashConfigAll);
             CmdSystemWriteMasterDate = new Commands(ExeCmdSystemWriteMasterDate, CanExeCmdSystemWriteMasterDate);
             CmdSystemWriteMidiNote = new Commands(ExeCmdSystemWriteMidiNote, CanExeCmdSystemWriteMidiNote);
             CmdSystemWriteHwMaster = new Commands(ExeCmdSystemWriteHwMaster, CanExeCmdSystemWriteHwMaster);
@@ -833,7 +833,7 @@ namespace EspressivoMaster.Model
             return IsConnected;
         }
 
-        public bool CanExeCmdSystemWriteFlashConfigAll(object parameter)
+        public bool CanExeCmdSystemClearFlashConfigAll(object parameter)
         {
             return IsConnected;
         }
@@ -1916,29 +1916,29 @@ namespace EspressivoMaster.Model
             return IsConnected && IsTripFine == false;
         }
 
-        public bool CanExeConnected(object parameter)
+        public bool CanExeConnect(object parameter)
         {
             return IsConnected == false;
         }
 
-        public bool CanExeDisconnected(object parameter)
+        public bool CanExeDisconnect(object parameter)
         {
             return IsConnected;
         }
 
         public string TelnetPrompt
         {
-            get { return _telnetList; }
+            get { return _telnetPrompt; }
 
             set
             {
-                _telnetList = value;
+                _telnetPrompt = value;
                 OnPropertyChanged("TelnetPrompt");
             }
 
         }
 
-        private string _telnetList;
+        private string _telnetPrompt;
 
 
 
@@ -2194,7 +2194,7 @@ namespace EspressivoMaster.Model
 
             IpDataList = new IpData();
 
-            _telnetList = "";
+            _telnetPrompt = "";
 
             Coupler = new SampleCollection<string>();
 
