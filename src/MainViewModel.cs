@@ -154,8 +154,7 @@ namespace EspressivoMaster.Model
 
 
             // null  => timeout, result of the connect task otherwise.
-            var result = task.Result;
-            if (result == null)
+            if (task.Result == null)
             {
                 return false;
             }
@@ -443,8 +442,7 @@ namespace EspressivoMaster.Model
         {
             try
             {
-                IPAddress NewIP;
-                NewIP = System.Net.IPAddress.Parse(IpDataList.IpAddressLeadingZeroRemoval(IpDataList.CurrentIp));
+                IPAddress NewIP = IPAddress.Parse(IpDataList.IpAddressLeadingZeroRemoval(IpDataList.CurrentIp));
                 IpDataList.AddIpDataset(IpDataList.NewDatasetName, NewIP);
 
                 CloseWindowByName("Name");
@@ -1041,7 +1039,7 @@ namespace EspressivoMaster.Model
                     StopNewManualWizard();
                     OpenCalibrationWizard = true;
                     CloseWindowByName("Espressivo Wizard");
-                    System.Threading.Thread.Sleep(50);
+                    Thread.Sleep(50);
                     break;
 
                 case EWIZARD.E_DELETE_MAN_SELECTPAGE:
@@ -1354,7 +1352,7 @@ namespace EspressivoMaster.Model
             {
                 await SaveConfig();
                 ExeCmdReset(null);
-                System.Threading.Thread.Sleep(1000);
+                Thread.Sleep(1000);
 
                 if (IsConnected == true)
                 {
@@ -1627,7 +1625,7 @@ namespace EspressivoMaster.Model
             };
             wind.ShowDialog();
 
-            System.Threading.Thread.Sleep(100);
+            Thread.Sleep(100);
 
         }
 
@@ -1667,7 +1665,7 @@ namespace EspressivoMaster.Model
                 {
                     IsBusy = false;
                 }
-                System.Threading.Thread.Sleep(5);
+                Thread.Sleep(5);
             }
         }
 
@@ -1734,12 +1732,12 @@ namespace EspressivoMaster.Model
                             if (IsTripFine == true)
                             {
                                 TelnetSend("tas");
-                                System.Threading.Thread.Sleep(50);
+                                Thread.Sleep(50);
                                 IsTripFine = false;
                             }
                             TelnetSend("q");
 
-                            System.Threading.Thread.Sleep(100);
+                            Thread.Sleep(100);
                         }
                         // Also tears down a client that still exists but is no longer connected,
                         // when a receive loop was started (CTS set).
@@ -2179,7 +2177,6 @@ namespace EspressivoMaster.Model
             FunctionList.Add("Coupler");
 
             ManualListSelected = 0;
-            ManualListSelected = 0;
 
             FunctionListSelected = 0;
 
@@ -2188,7 +2185,6 @@ namespace EspressivoMaster.Model
             HwList.Add("2.0.0.0");
             HwList.Add("3.0.0.0");
 
-            HwListSelected = 0;
             HwListSelected = 2;
 
 
